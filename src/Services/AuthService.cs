@@ -31,7 +31,7 @@ public class AuthService
     {
         try
         {
-            var result = await _api.LoginAsync(username, password);
+            (bool success, string? token, string? error, string? username) result = await _api.LoginAsync(username, password);
             if (result.success && !string.IsNullOrEmpty(result.token))
             {
                 // Falls back to the typed name when the server returns none.

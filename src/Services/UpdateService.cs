@@ -12,8 +12,9 @@ public class UpdateService
     /// Sent to the server as currentVersion and compared with LatestVersion.
     /// </summary>
     public const string CURRENT_VERSION = "1.0.13";
-    private const string VERSION_CHECK_URL = "https://admin-portal.example/api/app/update/check";
-    private const string DOWNLOAD_URL = "https://admin-portal.example/api/app/update/download";
+    private static string ADMIN_URL => Environment.GetEnvironmentVariable("MELVENEX_ADMIN_URL") ?? "https://admin-portal.example";
+    private readonly string VERSION_CHECK_URL = $"{ADMIN_URL}/api/app/update/check";
+    private readonly string DOWNLOAD_URL = $"{ADMIN_URL}/api/app/update/download";
     
     private readonly HttpClient _http;
     
@@ -86,4 +87,10 @@ public class UpdateService
             }
         }
     }
+}
+
+public class AppUpdateInfo
+{
+    public string LatestVersion { get; set; } = "";
+    public string? ReleaseNotes { get; set; }
 }

@@ -50,3 +50,17 @@ public class StaffMemberDisplay
     public bool IsOnline { get; set; }
     public Color OnlineColor => IsOnline ? Color.FromArgb("#27ae60") : Color.FromArgb("#666666");
 }
+
+public class ChatDisplayMessage
+{
+    public string Sender { get; set; } = "";
+    public string Message { get; set; } = "";
+    public DateTime Timestamp { get; set; }
+    /// <summary>
+    /// Set when the sender is the signed-in name, case ignored.
+    /// </summary>
+    public bool IsOwnMessage { get; set; }
+    public string TimeStr => Timestamp.ToLocalTime().ToString("HH:mm");
+    public LayoutOptions HorizontalAlign => IsOwnMessage ? LayoutOptions.End : LayoutOptions.Start;
+    public Color BubbleColor => IsOwnMessage ? Color.FromArgb("#9b59b6") : Color.FromArgb("#1a1a2e");
+}

@@ -10,11 +10,11 @@ public partial class ChatPage : ContentPage
 	/// </summary>
 	private void BuildLayout()
 	{
-		var staffChatTab = new Button();
+		var staffChatTab = new Button { Text = "Staff Chat" };
 		staffChatTab.SetBinding(Button.BackgroundColorProperty, nameof(ChatViewModel.StaffChatTabColor));
 		staffChatTab.SetBinding(Button.CommandProperty, nameof(ChatViewModel.ShowStaffChatCommand));
 
-		var pmsTab = new Button();
+		var pmsTab = new Button { Text = "Private Messages" };
 		pmsTab.SetBinding(Button.BackgroundColorProperty, nameof(ChatViewModel.PMsTabColor));
 		pmsTab.SetBinding(Button.CommandProperty, nameof(ChatViewModel.ShowPMsCommand));
 
@@ -26,7 +26,7 @@ public partial class ChatPage : ContentPage
 		tabs.Add(staffChatTab, 0, 0);
 		tabs.Add(pmsTab, 1, 0);
 
-		var staffMessageList = new CollectionView();
+		var staffMessageList = new CollectionView { ItemTemplate = CreateMessageTemplate() };
 		staffMessageList.SetBinding(ItemsView.ItemsSourceProperty, nameof(ChatViewModel.StaffMessages));
 
 		var staffRefresh = new RefreshView { Content = staffMessageList };
@@ -41,7 +41,7 @@ public partial class ChatPage : ContentPage
 		// code path.
 		staffEntry.SetBinding(Entry.ReturnCommandProperty, nameof(ChatViewModel.SendStaffMessageCommand));
 
-		var staffSend = new Button();
+		var staffSend = new Button { Text = "Send" };
 		staffSend.SetBinding(Button.CommandProperty, nameof(ChatViewModel.SendStaffMessageCommand));
 
 		var staffInput = new Grid
@@ -59,14 +59,14 @@ public partial class ChatPage : ContentPage
 		staffChat.Add(staffRefresh, 0, 0);
 		staffChat.Add(staffInput, 0, 1);
 
-		var showStaffList = new Button();
+		var showStaffList = new Button { Text = "New Message" };
 		showStaffList.SetBinding(Button.CommandProperty, nameof(ChatViewModel.ShowStaffListCommand));
 
-		var hideStaffList = new Button();
+		var hideStaffList = new Button { Text = "Close" };
 		hideStaffList.SetBinding(Button.CommandProperty, nameof(ChatViewModel.HideStaffListCommand));
 
-		var staffMemberList = new CollectionView();
-		staffMemberList.SetBinding(ItemsView.ItemsSourceProperty, nameof(ChatViewModel.StaffMembers));
+		var staffMemberList = CreatePickList(nameof(ChatViewModel.StaffMembers), nameof(ChatViewModel.StartConversationCommand),
+			nameof(StaffMemberDisplay.Username));
 
 		// The close button sits inside the picker, so it hides together with the list it closes.
 		var staffPicker = new VerticalStackLayout
@@ -75,8 +75,8 @@ public partial class ChatPage : ContentPage
 		};
 		staffPicker.SetBinding(VisualElement.IsVisibleProperty, nameof(ChatViewModel.ShowStaffPicker));
 
-		var conversationList = new CollectionView();
-		conversationList.SetBinding(ItemsView.ItemsSourceProperty, nameof(ChatViewModel.Conversations));
+		var conversationList = CreatePickList(nameof(ChatViewModel.Conversations), nameof(ChatViewModel.OpenConversationCommand),
+			nameof(ConversationDisplay.PartnerName), nameof(ConversationDisplay.LastMessage), nameof(ConversationDisplay.UnreadCount));
 
 		var conversationRefresh = new RefreshView { Content = conversationList };
 		conversationRefresh.SetBinding(RefreshView.IsRefreshingProperty, nameof(ChatViewModel.IsRefreshing));
@@ -93,7 +93,7 @@ public partial class ChatPage : ContentPage
 		conversations.Add(staffPicker, 0, 1);
 		conversations.Add(conversationRefresh, 0, 2);
 
-		var backFromPM = new Button();
+		var backFromPM = new Button { Text = "Back" };
 		backFromPM.SetBinding(Button.CommandProperty, nameof(ChatViewModel.BackFromPMCommand));
 
 		var partnerName = new Label();
@@ -106,14 +106,14 @@ public partial class ChatPage : ContentPage
 		pmHeader.Add(backFromPM, 0, 0);
 		pmHeader.Add(partnerName, 1, 0);
 
-		var privateMessageList = new CollectionView();
+		var privateMessageList = new CollectionView { ItemTemplate = CreatePrivateMessageTemplate() };
 		privateMessageList.SetBinding(ItemsView.ItemsSourceProperty, nameof(ChatViewModel.PrivateMessages));
 
 		var pmEntry = new Entry();
 		pmEntry.SetBinding(Entry.TextProperty, nameof(ChatViewModel.PMMessageText));
 		pmEntry.SetBinding(Entry.ReturnCommandProperty, nameof(ChatViewModel.SendPMCommand));
 
-		var pmSend = new Button();
+		var pmSend = new Button { Text = "Send" };
 		pmSend.SetBinding(Button.CommandProperty, nameof(ChatViewModel.SendPMCommand));
 
 		var pmInput = new Grid
@@ -151,5 +151,32 @@ public partial class ChatPage : ContentPage
 		root.Add(pms, 0, 1);
 
 		Content = root;
+	}
+
+	/// <summary>
+	/// A list whose items show the texts at the given paths; selecting an item runs the named command with it.
+	/// </summary>
+	private static CollectionView CreatePickList(string itemsPath, string commandPath, params string[] itemPaths)
+	{
+		var list = new CollectionView
+		{
+			SelectionMode = SelectionMode.Single,
+			ItemTemplate = new DataTemplate(() =>
+			{
+				var item = new VerticalStackLayout { Padding = new Thickness(12, 8) };
+				foreach (var path in itemPaths)
+				{
+					var label = new Label { TextColor = Colors.White };
+					label.SetBinding(Label.TextProperty, path);
+					item.Children.Add(label);
+				}
+				return item;
+			})
+		};
+		list.SetBinding(ItemsView.ItemsSourceProperty, itemsPath);
+		list.SetBinding(SelectableItemsView.SelectionChangedCommandProperty, commandPath);
+		list.SetBinding(SelectableItemsView.SelectionChangedCommandParameterProperty,
+			new Binding(nameof(SelectableItemsView.SelectedItem), source: RelativeBindingSource.Self));
+		return list;
 	}
 }

@@ -4,9 +4,9 @@ namespace MelveNex.AdminApp.Views;
 
 public partial class ChatPage : ContentPage
 {
-    public ChatPage(ChatViewModel viewModel)
+    public ChatPage(ChatViewModel viewModel) : this()
     {
-        InitializeComponent();
+        _viewModel = viewModel;
         // XAML bindings on this page resolve against the supplied view model.
         BindingContext = viewModel;
     }

@@ -10,6 +10,7 @@ public partial class ChatPage : ContentPage
     public ChatPage()
     {
         InitializeComponent();
+        BuildLayout();
     }
 
     protected override void OnAppearing()
@@ -33,4 +34,8 @@ public partial class ChatPage : ContentPage
         // Lets the view model stop live chat while the page is hidden.
         _viewModel?.OnDisappearing();
     }
+
+    private void OnBackTapped(object sender, EventArgs e) => _viewModel?.BackFromPMCommand.Execute(null);
+
+    private void OnNewMessageTapped(object sender, EventArgs e) => _viewModel?.ShowStaffListCommand.Execute(null);
 }
