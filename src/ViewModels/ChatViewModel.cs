@@ -65,8 +65,8 @@ public partial class ChatViewModel : ObservableObject
     /// </summary>
     public void OnAppearing()
     {
-        _ = LoadStaffChatAsync();
-        _ = LoadConversationsAsync();
+        LoadStaffChatCommand.Execute(null);
+        LoadConversationsCommand.Execute(null);
         OnDisappearing();
         _refreshTimer = new System.Timers.Timer(5000);
         _refreshTimer.Elapsed += async (s, e) => await RefreshVisibleChatAsync();

@@ -181,16 +181,17 @@ public class Phone
 }
 
 /// <summary>
-/// The main thread: work sent to it runs at once on the calling thread.
+/// The main thread: work sent to it runs at once on the calling thread, one piece at a time. Every
+/// thread is told to dispatch, so that MainThread's work takes its turn too.
 /// </summary>
 internal class InlineDispatcher : IDispatcherProvider, IDispatcher
 {
     public IDispatcher? GetForCurrentThread() => this;
-    public bool IsDispatchRequired => false;
+    public bool IsDispatchRequired => true;
 
     public bool Dispatch(Action action)
     {
-        action();
+        lock (this) action();
         return true;
     }
 
@@ -249,7 +250,9 @@ internal class DeviceStorage : IPreferences
         lock (_stores)
         {
             change(_stores[store]);
-            File.WriteAllText(_path, JsonSerializer.Serialize(_stores));
+            // Written whole and then moved, so a reader never sees half a file.
+            File.WriteAllText(_path + ".tmp", JsonSerializer.Serialize(_stores));
+            File.Move(_path + ".tmp", _path, overwrite: true);
         }
     }
 

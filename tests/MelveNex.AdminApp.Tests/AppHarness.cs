@@ -30,7 +30,7 @@ public sealed class AppHarness : IAsyncDisposable
         PortalUrl = portal.Urls.First();
         Environment.SetEnvironmentVariable("MELVENEX_API_URL", PortalUrl);
         Environment.SetEnvironmentVariable("MELVENEX_ADMIN_URL", PortalUrl);
-        Restart();
+        Start();
     }
 
     public static async Task<AppHarness> StartAsync()
@@ -43,9 +43,14 @@ public sealed class AppHarness : IAsyncDisposable
     /// <summary>
     /// Starts the app again on the same device state, as a phone restart does.
     /// </summary>
-    public void Restart()
+    public async Task RestartAsync()
     {
-        StopTimers();
+        await StopAsync();
+        Start();
+    }
+
+    private void Start()
+    {
         Screen = new StringWriter();
         Phone = new Phone(_statePath, () => Answers.TryDequeue(out var answer) ? answer : null, Screen);
     }
@@ -63,17 +68,28 @@ public sealed class AppHarness : IAsyncDisposable
         Login.Password = password;
         Login.RememberMe = rememberMe;
         await Login.LoginCommand.ExecuteAsync(null);
+        await SettleAsync();
+    }
+
+    /// <summary>
+    /// Waits for the loads that the shown page has started.
+    /// </summary>
+    public async Task SettleAsync()
+    {
+        var viewModel = Phone.CurrentPage.BindingContext;
+        foreach (var command in viewModel?.GetType().GetProperties().Select(p => p.GetValue(viewModel)).OfType<IAsyncRelayCommand>() ?? [])
+            await (command.ExecutionTask ?? Task.CompletedTask);
     }
 
     /// <summary>
     /// Switches tabs and waits for the loads the shown page starts.
     /// </summary>
-    public async Task<T> OpenTabAsync<T>(string route, Func<T, IAsyncRelayCommand> load)
+    public async Task<T> OpenTabAsync<T>(string route)
     {
+        await SettleAsync();
         await Shell.GoToAsync($"//{route}");
-        var viewModel = (T)Phone.CurrentPage.BindingContext;
-        await (load(viewModel).ExecutionTask ?? Task.CompletedTask);
-        return viewModel;
+        await SettleAsync();
+        return (T)Phone.CurrentPage.BindingContext;
     }
 
     /// <summary>
@@ -97,16 +113,16 @@ public sealed class AppHarness : IAsyncDisposable
 
     public Task StopPortalAsync() => _portal.StopAsync();
 
-    private void StopTimers()
+    private async Task StopAsync()
     {
-        if (Phone == null) return;
+        await SettleAsync();
         Service<NotificationService>().StopPolling();
         Service<ChatViewModel>().OnDisappearing();
     }
 
     public async ValueTask DisposeAsync()
     {
-        StopTimers();
+        await StopAsync();
         await _portal.DisposeAsync();
         File.Delete(_statePath);
     }
