@@ -40,6 +40,13 @@ public sealed class AppHarness : IAsyncDisposable
         return new AppHarness(portal);
     }
 
+    public static async Task<AppHarness> SignedInAsync()
+    {
+        var app = await StartAsync();
+        await app.SignInAsync("admin", "admin123");
+        return app;
+    }
+
     /// <summary>
     /// Starts the app again on the same device state, as a phone restart does.
     /// </summary>

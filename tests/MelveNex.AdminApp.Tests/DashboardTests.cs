@@ -6,18 +6,13 @@ namespace MelveNex.AdminApp.Tests;
 
 public class DashboardTests
 {
-    private static async Task<(AppHarness App, DashboardViewModel Dashboard)> SignInAsync()
-    {
-        var app = await AppHarness.StartAsync();
-        await app.SignInAsync("admin", "admin123");
-        return (app, (DashboardViewModel)app.Phone.CurrentPage.BindingContext);
-    }
+    private static DashboardViewModel Dashboard(AppHarness app) => (DashboardViewModel)app.Phone.CurrentPage.BindingContext;
 
     [Fact]
     public async Task ShowsTheStatsTheWeekAndTheLatestAnnouncementFromThePortal()
     {
-        var (app, dashboard) = await SignInAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var dashboard = Dashboard(app);
 
         Assert.Equal(("Online", Color.FromArgb("#27AE60")), (dashboard.ServerStatus, dashboard.ServerStatusColor));
         Assert.Equal((7, 2, 1, 1), (dashboard.TotalUsers, dashboard.NewUsersToday, dashboard.BannedUsers, dashboard.OnlineStaff));
@@ -33,8 +28,8 @@ public class DashboardTests
     [Fact]
     public async Task TheUpdateBannerShowsTheNewerVersionAndInstallOpensTheDownload()
     {
-        var (app, dashboard) = await SignInAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var dashboard = Dashboard(app);
 
         Assert.True(dashboard.UpdateAvailable);
         Assert.Equal("Version 1.0.14", dashboard.UpdateVersion);
@@ -45,8 +40,8 @@ public class DashboardTests
     [Fact]
     public async Task APostedAnnouncementBecomesTheLatestAndABlankTitlePostsNothing()
     {
-        var (app, dashboard) = await SignInAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var dashboard = Dashboard(app);
 
         app.Answers.Enqueue("   ");
         await dashboard.PostAnnouncementCommand.ExecuteAsync(null);
@@ -64,8 +59,8 @@ public class DashboardTests
     [Fact]
     public async Task OfflineTheStatsComeFromTheCachedUsers()
     {
-        var (app, dashboard) = await SignInAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var dashboard = Dashboard(app);
         await app.AsAccountAsync("sarah", "sarah123", "/api/users/7/ban", new { reason = "spam" });
 
         app.Phone.Connectivity.NetworkAccess = NetworkAccess.None;
@@ -80,8 +75,8 @@ public class DashboardTests
     [Fact]
     public async Task QuickActionsOpenTheUsersAndMessagesTabs()
     {
-        var (app, dashboard) = await SignInAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var dashboard = Dashboard(app);
 
         await dashboard.GoToUsersCommand.ExecuteAsync(null);
         Assert.IsType<UsersPage>(app.Phone.CurrentPage);

@@ -1,5 +1,6 @@
 using MelveNex.AdminApp.Services;
 using MelveNex.AdminApp.ViewModels;
+using PhoneHost;
 
 namespace MelveNex.AdminApp.Tests;
 
@@ -103,5 +104,24 @@ public class MessagesTests
         chat = await app.OpenTabAsync<ChatViewModel>("chat");
 
         Assert.Equal("Cached for later", chat.StaffMessages.Single().Message);
+    }
+
+    [Fact]
+    public async Task TheMessagesScreenShowsTheBoundChatAndItsTabs()
+    {
+        await using var app = await AppHarness.StartAsync();
+        var chat = await SignInAndOpenChatAsync(app, "admin", "admin123");
+        var screen = new Screen(app.Phone);
+
+        await screen.RunAsync("type 1 Hello staff");
+        await screen.RunAsync("tap Send");
+        await AppHarness.WaitForAsync(() => screen.Render().Contains("admin\n") && screen.Render().Contains("Hello staff"));
+
+        await screen.RunAsync("tap Private Messages");
+        await screen.RunAsync("tap New Message");
+        await AppHarness.WaitForAsync(() => screen.Render().Contains("[Close]"));
+        await screen.RunAsync("tap tom");
+        await AppHarness.WaitForAsync(() => chat.ShowPMChat);
+        Assert.Contains("[Back]\ntom", screen.Render());
     }
 }

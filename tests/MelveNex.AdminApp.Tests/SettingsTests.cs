@@ -6,19 +6,11 @@ namespace MelveNex.AdminApp.Tests;
 
 public class SettingsTests
 {
-    private static async Task<(AppHarness App, SettingsViewModel Settings)> OpenMoreAsync()
-    {
-        var app = await AppHarness.StartAsync();
-        await app.SignInAsync("admin", "admin123");
-        await app.OpenTabAsync<object>("settings");
-        return (app, (SettingsViewModel)app.Phone.CurrentPage.BindingContext);
-    }
-
     [Fact]
     public async Task ShowsTheAccountCopiesTheMachineIdAndSavesDarkMode()
     {
-        var (app, settings) = await OpenMoreAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var settings = await app.OpenTabAsync<SettingsViewModel>("settings");
         var machineId = app.Service<SettingsService>().MachineId.ToString();
 
         Assert.Equal(("admin", machineId[..8], "1.0.13", true), (settings.Username, settings.MachineIdShort, settings.AppVersion, settings.IsDarkMode));
@@ -34,8 +26,8 @@ public class SettingsTests
     [Fact]
     public async Task LogoutAfterConfirmingClearsTheTokenAndShowsTheLoginPage()
     {
-        var (app, settings) = await OpenMoreAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var settings = await app.OpenTabAsync<SettingsViewModel>("settings");
 
         app.Answers.Enqueue("Cancel");
         await settings.LogoutCommand.ExecuteAsync(null);
@@ -51,8 +43,7 @@ public class SettingsTests
     [Fact]
     public async Task TheActivityLogListsABanMadeBeforeItLoads()
     {
-        await using var app = await AppHarness.StartAsync();
-        await app.SignInAsync("admin", "admin123");
+        await using var app = await AppHarness.SignedInAsync();
         var users = await app.OpenTabAsync<UsersViewModel>("users");
         app.Answers.Enqueue("Ban User");
         app.Answers.Enqueue("Alt account");
@@ -74,8 +65,8 @@ public class SettingsTests
     [Fact]
     public async Task TheLinksAndTheUpdateCheckOpenTheirAddresses()
     {
-        var (app, settings) = await OpenMoreAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var settings = await app.OpenTabAsync<SettingsViewModel>("settings");
 
         await settings.OpenWebsiteCommand.ExecuteAsync(null);
         await settings.OpenDiscordCommand.ExecuteAsync(null);

@@ -1,16 +1,10 @@
 using MelveNex.AdminApp.ViewModels;
+using PhoneHost;
 
 namespace MelveNex.AdminApp.Tests;
 
 public class UsersTests
 {
-    private static async Task<(AppHarness App, UsersViewModel Users)> OpenUsersAsync()
-    {
-        var app = await AppHarness.StartAsync();
-        await app.SignInAsync("admin", "admin123");
-        return (app, await app.OpenTabAsync<UsersViewModel>("users"));
-    }
-
     private static string[] Names(UsersViewModel users) => users.FilteredUsers.Select(u => u.UserName).ToArray();
 
     private static UserDisplay User(UsersViewModel users, string name) => users.FilteredUsers.Single(u => u.UserName == name);
@@ -29,8 +23,8 @@ public class UsersTests
     [Fact]
     public async Task SearchAndTheFourFiltersNarrowTheLoadedUsers()
     {
-        var (app, users) = await OpenUsersAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var users = await app.OpenTabAsync<UsersViewModel>("users");
         Assert.Equal(7, users.FilteredUsers.Count);
 
         users.SearchText = "PLAYERS.example";
@@ -51,8 +45,8 @@ public class UsersTests
     [Fact]
     public async Task BanWithAReasonShowsTheUserBannedAndUnbanReversesIt()
     {
-        var (app, users) = await OpenUsersAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var users = await app.OpenTabAsync<UsersViewModel>("users");
 
         await TapAsync(app, users, "newbie", "Ban User", "Spamming the chat");
         Assert.True(User(users, "newbie").IsBanned);
@@ -67,8 +61,8 @@ public class UsersTests
     [Fact]
     public async Task ABlankBanReasonBansNoOne()
     {
-        var (app, users) = await OpenUsersAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var users = await app.OpenTabAsync<UsersViewModel>("users");
 
         await TapAsync(app, users, "newbie", "Ban User", "   ");
         await users.LoadUsersCommand.ExecuteAsync(null);
@@ -79,8 +73,8 @@ public class UsersTests
     [Fact]
     public async Task ChangingTheRoleToModeratorShowsTheUserUnderStaff()
     {
-        var (app, users) = await OpenUsersAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var users = await app.OpenTabAsync<UsersViewModel>("users");
 
         await TapAsync(app, users, "player_one", "Change Role", "Moderator");
         users.FilterStaffCommand.Execute(null);
@@ -92,8 +86,8 @@ public class UsersTests
     [Fact]
     public async Task AnAddedNoteIsListedByViewNotes()
     {
-        var (app, users) = await OpenUsersAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var users = await app.OpenTabAsync<UsersViewModel>("users");
 
         await TapAsync(app, users, "griefer", "Add/View Notes", "View Notes");
         Assert.Contains("No moderation notes for this user.", app.Screen.ToString());
@@ -107,13 +101,27 @@ public class UsersTests
     [Fact]
     public async Task DetailsShowTheAccountAndCopyPutsItsIdOnTheClipboard()
     {
-        var (app, users) = await OpenUsersAsync();
-        await using var _ = app;
+        await using var app = await AppHarness.SignedInAsync();
+        var users = await app.OpenTabAsync<UsersViewModel>("users");
 
         await TapAsync(app, users, "sarah", "View Details");
         Assert.Contains("Email: sarah@melvenex.example\nStatus: Active\nRoles: User, Moderator", app.Screen.ToString());
 
         await TapAsync(app, users, "sarah", "Copy User ID");
         Assert.Equal(User(users, "sarah").Id, await Clipboard.GetTextAsync());
+    }
+
+    [Fact]
+    public async Task TheScreenListsTheUsersAndATapOpensTheirActions()
+    {
+        await using var app = await AppHarness.SignedInAsync();
+        await app.OpenTabAsync<UsersViewModel>("users");
+        var screen = new Screen(app.Phone);
+        Assert.Contains("griefer\ngriefer@trouble.example\nBanned", screen.Render());
+
+        app.Answers.Enqueue("Cancel");
+        await screen.RunAsync("tap griefer");
+
+        await AppHarness.WaitForAsync(() => app.Screen.ToString().Contains("CHOOSE griefer\n[Unban User]"));
     }
 }
