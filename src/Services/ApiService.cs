@@ -8,7 +8,8 @@ public class ApiService
 {
     private readonly HttpClient _http;
     private readonly SettingsService _settings;
-    private readonly string _baseUrl = Environment.GetEnvironmentVariable("MELVENEX_API_URL") ?? "https://community-portal.example";
+    public static string BaseUrl => Environment.GetEnvironmentVariable("MELVENEX_API_URL") ?? "https://community-portal.example";
+    private readonly string _baseUrl = BaseUrl;
 
     public ApiService(SettingsService settings)
     {

@@ -12,7 +12,7 @@ public class UpdateService
     /// Sent to the server as currentVersion and compared with LatestVersion.
     /// </summary>
     public const string CURRENT_VERSION = "1.0.13";
-    private static string ADMIN_URL => Environment.GetEnvironmentVariable("MELVENEX_ADMIN_URL") ?? "https://admin-portal.example";
+    public static string ADMIN_URL => Environment.GetEnvironmentVariable("MELVENEX_ADMIN_URL") ?? "https://admin-portal.example";
     private readonly string VERSION_CHECK_URL = $"{ADMIN_URL}/api/app/update/check";
     private readonly string DOWNLOAD_URL = $"{ADMIN_URL}/api/app/update/download";
     

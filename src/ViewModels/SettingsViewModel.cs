@@ -35,9 +35,6 @@ public partial class SettingsViewModel : ObservableObject
         _updates = updates;
     }
 
-    private static string WebsiteUrl =>
-        Environment.GetEnvironmentVariable("MELVENEX_API_URL") ?? "https://community-portal.example";
-
     public void LoadSettings()
     {
         Username = _auth.Username ?? "";
@@ -86,7 +83,7 @@ public partial class SettingsViewModel : ObservableObject
     [RelayCommand]
     private async Task OpenWebsiteAsync()
     {
-        await Launcher.OpenAsync(new Uri(WebsiteUrl));
+        await Launcher.OpenAsync(new Uri(ApiService.BaseUrl));
     }
 
     [RelayCommand]

@@ -45,7 +45,7 @@ public partial class DashboardPage : ContentPage
         {
             using var http = new System.Net.Http.HttpClient();
             var content = new System.Net.Http.StringContent("{\"platform\":\"mobile\"}", System.Text.Encoding.UTF8, "application/json");
-            await http.PostAsync($"{Environment.GetEnvironmentVariable("MELVENEX_ADMIN_URL") ?? "https://admin-portal.example"}/api/admin/platform-ping", content);
+            await http.PostAsync($"{Services.UpdateService.ADMIN_URL}/api/admin/platform-ping", content);
         }
         catch { /* Silent fail — not critical */ }
     }
