@@ -66,7 +66,7 @@ public class Screen(Phone phone)
             }
             catch (InvalidOperationException)
             {
-                // A list changed while it was read; read again.
+                // A list changed while it was read, or the new page is not there yet; read again.
             }
         }
         return last ?? Render();
@@ -80,7 +80,7 @@ public class Screen(Phone phone)
         _targets.Clear();
         _refresh = null;
 
-        var page = phone.CurrentPage;
+        var page = phone.CurrentPage ?? throw new InvalidOperationException("No page is shown yet.");
         var header = new StringBuilder($"==== {page.Title} ====");
         if (phone.Window.Page is Shell shell)
             header.Append("   tabs: ").AppendJoin(" | ", Tabs(shell).Select(c => c.Title));
@@ -114,6 +114,10 @@ public class Screen(Phone phone)
             case Switch toggle:
                 _toggles.Add(toggle);
                 _lines.Add($"toggle {_toggles.Count}: {(toggle.IsToggled ? "on" : "off")}");
+                break;
+            case BoxView box:
+                // A bar: one '#' per 10 units of its height.
+                if (box.HeightRequest >= 10) _lines.Add(new string('#', (int)(box.HeightRequest / 10)));
                 break;
             case RefreshView refresh:
                 _refresh ??= refresh;

@@ -1,6 +1,7 @@
 using MelveNex.AdminApp.ViewModels;
 using MelveNex.AdminApp.Views;
 using Microsoft.Maui.Networking;
+using PhoneHost;
 
 namespace MelveNex.AdminApp.Tests;
 
@@ -23,6 +24,7 @@ public class DashboardTests
             dashboard.Day5Height, dashboard.Day6Height, dashboard.Day7Height];
         Assert.Equal(100, bars[((int)DateTime.UtcNow.DayOfWeek + 6) % 7]);
         Assert.Equal(0, bars.Min());
+        Assert.Contains($"##########\n{DateTime.UtcNow.DayOfWeek.ToString()[..3]}\n", new Screen(app.Phone).Render());
     }
 
     [Fact]
