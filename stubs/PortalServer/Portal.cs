@@ -1,6 +1,8 @@
 // Stand-in for the community portal and admin portal servers that the app talks to, which can't
 // be reached here: an ASP.NET Core minimal API with its state in memory, seeded from seed.json.
+// A token is the account's id signed with a key kept in a file, so a sign-in holds across restarts.
 // Start: dotnet run --project stubs/PortalServer -- --urls http://127.0.0.1:5080
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 
@@ -27,7 +29,7 @@ public static class Portal
                 Account? caller;
                 lock (state)
                 {
-                    caller = state.Tokens.GetValueOrDefault(header.Replace("Bearer ", ""));
+                    caller = state.Accounts.FirstOrDefault(a => state.Token(a) == header.Replace("Bearer ", ""));
                     if (caller != null)
                     {
                         caller.LastSeen = DateTime.UtcNow;
@@ -59,8 +61,7 @@ public static class Portal
                 if (account == null)
                     return Results.Json(new { success = false, message = "Invalid username or password" }, statusCode: 401);
 
-                var token = Guid.NewGuid().ToString("N");
-                state.Tokens[token] = account;
+                var token = state.Token(account);
                 account.LastSeen = DateTime.UtcNow;
                 state.Log("login", "Staff login", $"{account.Username} signed in", account.Username);
                 return Results.Ok(new
@@ -274,7 +275,6 @@ public static class Portal
 public class PortalState
 {
     public List<Account> Accounts { get; }
-    public Dictionary<string, Account> Tokens { get; } = new();
     public List<ChatMessage> Chat { get; } = new();
     public List<PrivateMessage> PrivateMessages { get; } = new();
     public List<Announcement> Announcements { get; } = new();
@@ -282,6 +282,7 @@ public class PortalState
     public UpdateInfo Update { get; }
     public (string? Platform, DateTime Time) LastPing { get; set; }
     public int LastId { get; set; }
+    private readonly byte[] _tokenKey;
 
     public PortalState(string seedPath)
     {
@@ -302,7 +303,18 @@ public class PortalState
         var s = seed.Announcement;
         Announcements.Add(new Announcement(++LastId, s.Title, s.Message, s.Author, DateTime.UtcNow.AddDays(-s.DaysAgo)));
         Update = seed.Update;
+
+        var keyPath = Path.Combine(Path.GetTempPath(), "melvenex-portal.key");
+        if (!File.Exists(keyPath))
+            File.WriteAllBytes(keyPath, RandomNumberGenerator.GetBytes(32));
+        _tokenKey = File.ReadAllBytes(keyPath);
     }
+
+    /// <summary>
+    /// The account's token: its id and that id's signature.
+    /// </summary>
+    public string Token(Account account) =>
+        $"{account.Id}.{Convert.ToHexString(HMACSHA256.HashData(_tokenKey, Encoding.UTF8.GetBytes(account.Id)))}";
 
     /// <summary>
     /// An account by its id or by the machine id it last sent.

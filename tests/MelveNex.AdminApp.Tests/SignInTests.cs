@@ -1,4 +1,5 @@
 using MelveNex.AdminApp.Services;
+using MelveNex.AdminApp.ViewModels;
 using MelveNex.AdminApp.Views;
 using Plugin.Fingerprint;
 
@@ -17,6 +18,21 @@ public class SignInTests
 
         Assert.IsType<AppShell>(app.Phone.Window.Page);
         Assert.IsType<DashboardPage>(app.Phone.CurrentPage);
+    }
+
+    [Fact]
+    public async Task ASavedSignInStillHoldsAfterThePortalRestarts()
+    {
+        await using var app = await AppHarness.SignedInAsync();
+        await using var restarted = Portal.Create(["--urls", "http://127.0.0.1:0"]);
+        await restarted.StartAsync();
+        Environment.SetEnvironmentVariable("MELVENEX_API_URL", restarted.Urls.First());
+
+        await app.RestartAsync();
+        await app.SettleAsync();
+
+        var dashboard = (DashboardViewModel)app.Phone.CurrentPage.BindingContext;
+        Assert.Equal(("Server maintenance", 1), (dashboard.LatestAnnouncementTitle, dashboard.OnlineStaff));
     }
 
     [Fact]
