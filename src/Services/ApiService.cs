@@ -185,7 +185,8 @@ public class ApiService
     public async Task<int> GetUnreadCountAsync(Guid machineId)
     {
         var result = await GetAsync<UnreadCountResponse>($"/api/staff/pm/unread?machineId={machineId}");
-        return result?.Count ?? 0;
+        // A failed request throws, so a failed poll is not read as zero unread.
+        return result?.Count ?? throw new HttpRequestException("Unread count unavailable");
     }
 
     // Announcements

@@ -8,8 +8,8 @@ public class NotificationService
     private readonly ApiService _api;
     private readonly AuthService _auth;
     private System.Timers.Timer? _pollTimer;
-    private int _lastUnreadCount;
-    private int _lastChatCount;
+    private int _lastUnreadCount = -1;
+    private int _lastChatCount = -1;
 
     public event Action<string, string>? OnNotification;
     public event Action<int>? OnUnreadCountChanged;
@@ -53,9 +53,10 @@ public class NotificationService
         {
             var count = await _api.GetUnreadCountAsync(_auth.MachineId);
             
-            // Alerts only when the previous count was above zero, so the first poll never alerts.
-            // Example: 3 then 5 gives "2 new". Drops are recorded silently.
-            if (count > _lastUnreadCount && _lastUnreadCount > 0)
+            // Alerts only after an earlier poll (the counts start at -1), so the first poll never
+            // alerts. Example: 3 then 5 gives "2 new", and 0 then 1 gives "1 new". Drops are
+            // recorded silently.
+            if (count > _lastUnreadCount && _lastUnreadCount >= 0)
             {
                 var newCount = count - _lastUnreadCount;
                 OnNotification?.Invoke("New Messages", $"You have {newCount} new private message(s)");
@@ -65,12 +66,12 @@ public class NotificationService
             OnUnreadCountChanged?.Invoke(count);
 
             var chat = await _api.GetStaffChatAsync(1);
-            if (chat != null && chat.Count > 0)
+            if (chat != null)
             {
-                // _lastChatCount holds the newest message id, not a count, and chat[0] is taken as
-                // the newest.
-                var latestId = chat[0].Id;
-                if (latestId > _lastChatCount && _lastChatCount > 0)
+                // _lastChatCount holds the newest message id (0 for an empty chat), not a count, and
+                // chat[0] is taken as the newest.
+                var latestId = chat.Count > 0 ? chat[0].Id : 0;
+                if (latestId > _lastChatCount && _lastChatCount >= 0)
                 {
                     var latest = chat[0];
                     // Messages from the signed-in user don't raise an alert. The comparison

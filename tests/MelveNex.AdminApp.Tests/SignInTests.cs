@@ -112,7 +112,7 @@ public class SignInTests
     }
 
     [Fact]
-    public async Task ASecondPrivateMessageToTheSignedInAccountRaisesAnAlert()
+    public async Task NewMessagesToTheSignedInAccountRaiseAlertsFromTheFirstOn()
     {
         await using var app = await AppHarness.StartAsync();
         await app.SignInAsync("admin", "admin123");
@@ -120,20 +120,36 @@ public class SignInTests
         var raised = new List<string>();
         notifications.OnNotification += (title, message) => raised.Add(message);
 
+        void Poll()
+        {
+            notifications.StopPolling();
+            notifications.StartPolling();
+        }
+
         async Task ReceiveAndPollAsync(string text)
         {
             await app.AsAccountAsync("sarah", "sarah123", "/api/staff/pm/send", new { recipientId = "1", message = text });
             var polled = notifications.UnreadMessageCount + 1;
-            notifications.StopPolling();
-            notifications.StartPolling();
+            Poll();
             await AppHarness.WaitForAsync(() => notifications.UnreadMessageCount == polled);
         }
 
+        // Zero unread at sign-in, then the first message alerts, and so does the second.
         await ReceiveAndPollAsync("first");
-        Assert.Empty(raised);
-        await ReceiveAndPollAsync("second");
-
-        await AppHarness.WaitForAsync(() => app.Screen.ToString().Contains("You have 1 new private message(s)"));
         Assert.Equal(["You have 1 new private message(s)"], raised);
+        await ReceiveAndPollAsync("second");
+        await AppHarness.WaitForAsync(() => app.Screen.ToString().Contains("You have 1 new private message(s)"));
+        Assert.Equal(2, raised.Count);
+
+        // The staff chat was empty at sign-in; its first message from another account alerts.
+        await app.AsAccountAsync("sarah", "sarah123", "/api/staff/chat", new { message = "hello staff" });
+        Poll();
+        await AppHarness.WaitForAsync(() => raised.Contains("hello staff"));
+
+        // A poll that fails keeps the previous count.
+        await app.StopPortalAsync();
+        Poll();
+        await Task.Delay(1000);
+        Assert.Equal(2, notifications.UnreadMessageCount);
     }
 }
