@@ -39,9 +39,9 @@ public class UpdateService
             
             if (result != null && !string.IsNullOrEmpty(result.LatestVersion))
             {
-                // Plain string inequality with no ordering: any LatestVersion that differs, e.g.
-                // "1.0.12", is offered.
-                if (result.LatestVersion != CURRENT_VERSION)
+                // Only a newer version is offered: "1.0.14" is, while "1.0.12" or an unreadable
+                // version is not.
+                if (Version.TryParse(result.LatestVersion, out var latest) && latest > Version.Parse(CURRENT_VERSION))
                 {
                     OnUpdateAvailable?.Invoke(result);
                     return result;
