@@ -1,4 +1,3 @@
-#nullable disable
 using MelveNex.AdminApp.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -6,7 +5,7 @@ using Microsoft.Maui.Graphics;
 
 namespace MelveNex.AdminApp.Views;
 
-public partial class ChatPage : global::Microsoft.Maui.Controls.ContentPage
+public partial class ChatPage : ContentPage
 {
 	/// <summary>
 	/// Builds the item template for private messages; each item is expected to be a
@@ -16,43 +15,37 @@ public partial class ChatPage : global::Microsoft.Maui.Controls.ContentPage
 	{
 		return new DataTemplate(() =>
 		{
-			Frame frame = new Frame
+			var bubble = new Frame
 			{
-				Margin = new Thickness(8.0, 4.0),
-				Padding = new Thickness(12.0),
+				Margin = new Thickness(8, 4),
+				Padding = new Thickness(12),
 				BorderColor = Colors.Transparent,
-				CornerRadius = 12f,
-				MaximumWidthRequest = 280.0
+				CornerRadius = 12,
+				MaximumWidthRequest = 280
 			};
 			// Side and colour come from the bound item, so one template serves both senders; the
 			// 280 width cap keeps long messages from spanning the row.
-			frame.SetBinding(View.HorizontalOptionsProperty, nameof(PrivateMessageDisplay.HorizontalAlign));
-			frame.SetBinding(VisualElement.BackgroundColorProperty, nameof(PrivateMessageDisplay.BubbleColor));
+			bubble.SetBinding(View.HorizontalOptionsProperty, nameof(PrivateMessageDisplay.HorizontalAlign));
+			bubble.SetBinding(VisualElement.BackgroundColorProperty, nameof(PrivateMessageDisplay.BubbleColor));
 
-			VerticalStackLayout verticalStackLayout = new VerticalStackLayout
-			{
-				Spacing = 4.0
-			};
+			var body = new VerticalStackLayout { Spacing = 4 };
 
-			Label label = new Label
-			{
-				TextColor = Colors.White
-			};
-			label.SetBinding(Label.TextProperty, nameof(PrivateMessageDisplay.Message));
-			verticalStackLayout.Children.Add(label);
+			var messageLabel = new Label { TextColor = Colors.White };
+			messageLabel.SetBinding(Label.TextProperty, nameof(PrivateMessageDisplay.Message));
+			body.Children.Add(messageLabel);
 
 			// The time stamp sits right-aligned under the text in small grey type.
-			Label label2 = new Label
+			var timeLabel = new Label
 			{
 				TextColor = Color.FromArgb("#888888"),
-				FontSize = 10.0,
+				FontSize = 10,
 				HorizontalOptions = LayoutOptions.End
 			};
-			label2.SetBinding(Label.TextProperty, nameof(PrivateMessageDisplay.TimeStr));
-			verticalStackLayout.Children.Add(label2);
+			timeLabel.SetBinding(Label.TextProperty, nameof(PrivateMessageDisplay.TimeStr));
+			body.Children.Add(timeLabel);
 
-			frame.Content = verticalStackLayout;
-			return frame;
+			bubble.Content = body;
+			return bubble;
 		});
 	}
 }
