@@ -9,7 +9,7 @@ public class NotificationService
     private readonly AuthService _auth;
     private System.Timers.Timer? _pollTimer;
     private int _lastUnreadCount = -1;
-    private int _lastChatCount = -1;
+    private int _lastChatMessageId = -1;
 
     public event Action<string, string>? OnNotification;
     public event Action<int>? OnUnreadCountChanged;
@@ -68,10 +68,10 @@ public class NotificationService
             var chat = await _api.GetStaffChatAsync(1);
             if (chat != null)
             {
-                // _lastChatCount holds the newest message id (0 for an empty chat), not a count, and
-                // chat[0] is taken as the newest.
+                // The newest message id (0 for an empty chat) is compared; chat[0] is taken as the
+                // newest.
                 var latestId = chat.Count > 0 ? chat[0].Id : 0;
-                if (latestId > _lastChatCount && _lastChatCount >= 0)
+                if (latestId > _lastChatMessageId && _lastChatMessageId >= 0)
                 {
                     var latest = chat[0];
                     // Messages from the signed-in user don't raise an alert. The comparison
@@ -81,7 +81,7 @@ public class NotificationService
                         OnNotification?.Invoke($"Staff Chat: {latest.Sender}", latest.Message);
                     }
                 }
-                _lastChatCount = latestId;
+                _lastChatMessageId = latestId;
             }
         }
         catch

@@ -18,10 +18,9 @@ public class ConversationDisplay
     /// </summary>
     public bool HasUnread => UnreadCount > 0;
     /// <summary>
-    /// Despite its name, this shows a month-day date such as "Mar 5", with no relative age and no
-    /// local-time conversion.
+    /// A month-day date such as "Mar 5", with no local-time conversion.
     /// </summary>
-    public string TimeAgo => LastMessageTime.ToString("MMM d");
+    public string LastMessageDate => LastMessageTime.ToString("MMM d");
 }
 
 public class PrivateMessageDisplay
