@@ -9,14 +9,13 @@ public class ApiService
     private readonly HttpClient _http;
     private readonly SettingsService _settings;
     public static string BaseUrl => Environment.GetEnvironmentVariable("MELVENEX_API_URL") ?? "https://community-portal.example";
-    private readonly string _baseUrl = BaseUrl;
 
     public ApiService(SettingsService settings)
     {
         _settings = settings;
         _http = new HttpClient
         {
-            BaseAddress = new Uri(_baseUrl),
+            BaseAddress = new Uri(BaseUrl),
             Timeout = TimeSpan.FromSeconds(30)
         };
     }
@@ -180,12 +179,11 @@ public class ApiService
         });
 
     /// <summary>
-    /// A failed request and a real zero unread count both return 0.
+    /// A failed request throws instead of returning 0, so it is not read as zero unread.
     /// </summary>
     public async Task<int> GetUnreadCountAsync(Guid machineId)
     {
         var result = await GetAsync<UnreadCountResponse>($"/api/staff/pm/unread?machineId={machineId}");
-        // A failed request throws, so a failed poll is not read as zero unread.
         return result?.Count ?? throw new HttpRequestException("Unread count unavailable");
     }
 

@@ -16,10 +16,10 @@ public partial class UsersViewModel : ObservableObject
     /// The selected filter button gets its accent color and every other button gets the shared
     /// background.
     /// </summary>
-    public Microsoft.Maui.Graphics.Color AllFilterColor => _currentFilter == "all" ? Microsoft.Maui.Graphics.Color.FromArgb("#9b59b6") : Microsoft.Maui.Graphics.Color.FromArgb("#252540");
-    public Microsoft.Maui.Graphics.Color ActiveFilterColor => _currentFilter == "active" ? Microsoft.Maui.Graphics.Color.FromArgb("#27ae60") : Microsoft.Maui.Graphics.Color.FromArgb("#252540");
-    public Microsoft.Maui.Graphics.Color BannedFilterColor => _currentFilter == "banned" ? Microsoft.Maui.Graphics.Color.FromArgb("#e74c3c") : Microsoft.Maui.Graphics.Color.FromArgb("#252540");
-    public Microsoft.Maui.Graphics.Color StaffFilterColor => _currentFilter == "staff" ? Microsoft.Maui.Graphics.Color.FromArgb("#3498db") : Microsoft.Maui.Graphics.Color.FromArgb("#252540");
+    public Color AllFilterColor => _currentFilter == "all" ? Color.FromArgb("#9b59b6") : Color.FromArgb("#252540");
+    public Color ActiveFilterColor => _currentFilter == "active" ? Color.FromArgb("#27ae60") : Color.FromArgb("#252540");
+    public Color BannedFilterColor => _currentFilter == "banned" ? Color.FromArgb("#e74c3c") : Color.FromArgb("#252540");
+    public Color StaffFilterColor => _currentFilter == "staff" ? Color.FromArgb("#3498db") : Color.FromArgb("#252540");
 
     public ObservableCollection<UserDisplay> FilteredUsers { get; } = new();
 
