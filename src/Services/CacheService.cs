@@ -18,7 +18,7 @@ public class CacheService
         Preferences.Set(UsersCacheKey, json);
         // The key is "cache_timestamp_" plus a type. GetCacheTime must be called with "users",
         // "chat" or "activity" to find it.
-        Preferences.Set("cache_timestamp_users", DateTime.UtcNow.ToString("o"));
+        Preferences.Set($"{CacheTimestampKey}_users", DateTime.UtcNow.ToString("o"));
     }
     
     public List<UserDto>? GetCachedUsers()
@@ -34,7 +34,7 @@ public class CacheService
     {
         var json = JsonConvert.SerializeObject(messages);
         Preferences.Set(ChatCacheKey, json);
-        Preferences.Set("cache_timestamp_chat", DateTime.UtcNow.ToString("o"));
+        Preferences.Set($"{CacheTimestampKey}_chat", DateTime.UtcNow.ToString("o"));
     }
     
     public List<ChatMessageDto>? GetCachedChat()
@@ -48,7 +48,7 @@ public class CacheService
     {
         var json = JsonConvert.SerializeObject(logs);
         Preferences.Set(ActivityCacheKey, json);
-        Preferences.Set("cache_timestamp_activity", DateTime.UtcNow.ToString("o"));
+        Preferences.Set($"{CacheTimestampKey}_activity", DateTime.UtcNow.ToString("o"));
     }
     
     public List<ActivityLogDto>? GetCachedActivity()
@@ -64,7 +64,7 @@ public class CacheService
     /// </summary>
     public DateTime? GetCacheTime(string type)
     {
-        var timestamp = Preferences.Get($"cache_timestamp_{type}", null);
+        var timestamp = Preferences.Get($"{CacheTimestampKey}_{type}", null);
         if (string.IsNullOrEmpty(timestamp)) return null;
         return DateTime.Parse(timestamp);
     }
